@@ -43,7 +43,7 @@ namespace InshoreMailService
             const int bufferLen = 8192;
             UploadFile filename = new UploadFile
             {
-                FilePath = Path.Combine(System.Web.HttpContext.Current.Server.MapPath("~/Image"), System.Guid.NewGuid().ToString() + ".jpeg")
+                FilePath = Path.Combine(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "Image"), System.Guid.NewGuid().ToString() + ".jpeg")
             };
             int totalLength = 0;
             using (FileStream outfs = new FileStream(filename.FilePath, FileMode.Create))
@@ -68,7 +68,7 @@ namespace InshoreMailService
             const int bufferLen = 8192;
             UploadFile filename = new UploadFile
             {
-                FilePath = Path.Combine(System.Web.HttpContext.Current.Server.MapPath("~/Image"), System.Guid.NewGuid().ToString() + ".jpeg")
+                FilePath = Path.Combine(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "Image"), System.Guid.NewGuid().ToString() + ".jpeg")
             };
             int totalLength = 0;
             using (FileStream outfs = new FileStream(filename.FilePath, FileMode.Create))
@@ -118,7 +118,7 @@ namespace InshoreMailService
 
         private static string ResolveUploadPath(string path)
         {
-            string baseDir = Path.GetFullPath(System.Web.HttpContext.Current.Server.MapPath("~/Image"));
+            string baseDir = Path.GetFullPath(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "Image"));
             if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 baseDir += Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(Path.Combine(baseDir, path));
