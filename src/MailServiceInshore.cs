@@ -17,7 +17,7 @@ namespace InshoreMailService
             try
             {
                 RestClient client = new RestClient();
-                client.BaseUrl = new Uri("https://api.mailgun.net/v2");
+                client.BaseUrl = new Uri(ConfigurationManager.AppSettings["MailGunUrl"].ToString());
                 client.Authenticator =
                         new HttpBasicAuthenticator("api",
                         ConfigurationManager.AppSettings["APiKey"].ToString());
@@ -93,7 +93,7 @@ namespace InshoreMailService
             try
             {
                 RestClient client = new RestClient();
-                client.BaseUrl = new Uri("https://api.mailgun.net/v2");
+                client.BaseUrl = new Uri(ConfigurationManager.AppSettings["MailGunUrl"].ToString());
                 client.Authenticator =
                         new HttpBasicAuthenticator("api",
                         ConfigurationManager.AppSettings["APiKey"].ToString());
