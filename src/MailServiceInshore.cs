@@ -29,8 +29,7 @@ namespace InshoreMailService
                 request.AddParameter("subject", model.Subject);
                 request.AddParameter("html", model.HtmlBody);
                 request.Method = Method.POST;
-                client.Execute(request);
-                return "true";
+                return client.Execute(request).IsSuccessful ? "true" : "false";
             }
             catch (Exception ex)
             {
@@ -107,8 +106,7 @@ namespace InshoreMailService
                 request.AddFile("attachment", ResolveUploadPath(model.FilePathCV));
                 request.AddFile("attachment", ResolveUploadPath(model.FilePathCoverLetter));
                 request.Method = Method.POST;
-                client.Execute(request);
-                return "true";
+                return client.Execute(request).IsSuccessful ? "true" : "false";
             }
             catch (Exception ex)
             {

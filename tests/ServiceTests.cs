@@ -43,7 +43,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public async Task SendEmailSendsTheMailFromAndToTheSettings()
+    public async Task SendEmailSendsTheMailFromAndToTheSettingsAndAnswersFalseWhenMailgunRefusesIt()
     {
         var (answer, messages) = await Send("SendEmailFromMailGunServer", new { Subject = "Hello", HtmlBody = "<p>Hi</p>" });
         Assert.Equal("\"true\"", answer);
@@ -52,10 +52,14 @@ public class ServiceTests
         Assert.Equal("<p>Hi</p>", message.GetProperty("html").GetString());
         Assert.Equal("Inshore<" + Setting("FromMail") + ">", message.GetProperty("from").GetString());
         Assert.Equal(Setting("ToMail"), message.GetProperty("to").GetString());
+
+        (answer, messages) = await Send("SendEmailFromMailGunServer", new { Subject = "Hello", HtmlBody = "" });
+        Assert.Equal("\"false\"", answer);
+        Assert.Empty(messages);
     }
 
     [Fact]
-    public async Task JoinAttachesBothUploadsAndRefusesAPathOutsideTheImageFolder()
+    public async Task JoinAttachesBothUploadsAndAnswersFalseForAPathOutsideTheImageFolderOrWhenMailgunRefusesIt()
     {
         string cv = await Upload("UploadCV", "my cv"u8.ToArray());
         string letter = Path.GetFileName(await Upload("UploadCoverLetter", "my letter"u8.ToArray()));
@@ -65,6 +69,10 @@ public class ServiceTests
         Assert.Equal(new[] { "my cv", "my letter" }, attachments.Order());
 
         (answer, messages) = await Send("SendEmailFromMailGunServerJoin", new { Subject = "Join", HtmlBody = "<p>Me</p>", FilePathCV = "../Web.config", FilePathCoverLetter = letter });
+        Assert.Equal("\"false\"", answer);
+        Assert.Empty(messages);
+
+        (answer, messages) = await Send("SendEmailFromMailGunServerJoin", new { Subject = "Join", HtmlBody = "", FilePathCV = cv, FilePathCoverLetter = letter });
         Assert.Equal("\"false\"", answer);
         Assert.Empty(messages);
     }

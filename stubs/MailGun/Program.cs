@@ -1,7 +1,8 @@
 // Stand-in for Mailgun's messages API, for local runs and tests: POST /v2/{domain}/messages.
-// It answers 401 unless the basic auth is user "api" with the key it was started with (--key),
-// and stores each message it accepts in the outbox (--outbox): a folder a message, holding
-// message.json (from, to, subject, html) and the attachments, numbered, under their file names.
+// It answers 401 unless the basic auth is user "api" with the key it was started with (--key)
+// and 400 for a message without an html body; it stores each message it accepts in the outbox
+// (--outbox): a folder a message, holding message.json (from, to, subject, html) and the
+// attachments, numbered, under their file names.
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -15,6 +16,8 @@ app.MapPost("/v2/{domain}/messages", async (HttpRequest request) =>
     if (request.Headers.Authorization != auth)
         return Results.Unauthorized();
     var form = await request.ReadFormAsync();
+    if (string.IsNullOrEmpty(form["html"]))
+        return Results.BadRequest(new { message = "The message has no html body" });
     string id = Guid.NewGuid().ToString();
     string folder = Directory.CreateDirectory(Path.Combine(outbox, id)).FullName;
     var fields = new[] { "from", "to", "subject", "html" }.ToDictionary(name => name, name => form[name].ToString());
