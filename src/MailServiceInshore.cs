@@ -40,12 +40,12 @@ namespace InshoreMailService
         public UploadFile UploadCV(Stream Uploading)
         {
             const int bufferLen = 8192;
-            UploadFile filename = new UploadFile
+            UploadFile uploadFile = new UploadFile
             {
                 FilePath = Path.Combine(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "Image"), System.Guid.NewGuid().ToString() + ".jpeg")
             };
             int totalLength = 0;
-            using (FileStream outfs = new FileStream(filename.FilePath, FileMode.Create))
+            using (FileStream outfs = new FileStream(uploadFile.FilePath, FileMode.Create))
             {
                 byte[] buffer = new byte[bufferLen];
 
@@ -58,19 +58,19 @@ namespace InshoreMailService
                     totalLength += readLen;
                 }
             }
-            filename.FileLength = totalLength.ToString();
-            return filename;
+            uploadFile.FileLength = totalLength.ToString();
+            return uploadFile;
         }
 
         public UploadFile UploadCoverLetter(Stream Uploading)
         {
             const int bufferLen = 8192;
-            UploadFile filename = new UploadFile
+            UploadFile uploadFile = new UploadFile
             {
                 FilePath = Path.Combine(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "Image"), System.Guid.NewGuid().ToString() + ".jpeg")
             };
             int totalLength = 0;
-            using (FileStream outfs = new FileStream(filename.FilePath, FileMode.Create))
+            using (FileStream outfs = new FileStream(uploadFile.FilePath, FileMode.Create))
             {
                 byte[] buffer = new byte[bufferLen];
 
@@ -83,8 +83,8 @@ namespace InshoreMailService
                     totalLength += readLen;
                 }
             }
-            filename.FileLength = totalLength.ToString();
-            return filename;
+            uploadFile.FileLength = totalLength.ToString();
+            return uploadFile;
         }
 
         public string SendEmailFromMailGunServerJoin(InshoreMailService.Models.MailJoinUs model)
