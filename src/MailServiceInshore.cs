@@ -12,7 +12,7 @@ namespace InshoreMailService
 {
     public class MailServiceInshore : IMailServiceInshore
     {
-        public string SendEmailFromMailGunServer(InshoreMailService.Models.MailModel model)
+        public string SendEmailFromMailGunServer(MailModel model)
         {
             try
             {
@@ -87,7 +87,7 @@ namespace InshoreMailService
             return uploadFile;
         }
 
-        public string SendEmailFromMailGunServerJoin(InshoreMailService.Models.MailJoinUs model)
+        public string SendEmailFromMailGunServerJoin(MailJoinUs model)
         {
             try
             {
